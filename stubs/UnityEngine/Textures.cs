@@ -1,0 +1,177 @@
+// Stand-in for the Unity engine: textures as real pixel stores, and the rendering types, which
+// only hold what is set on them since nothing is drawn.
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    /// <summary>RGBA pixels, row by row from the bottom row (y = 0) up.</summary>
+    public class Texture2D : Texture
+    {
+        internal Color[] pixels;
+
+        public Texture2D(int width, int height)
+        {
+            Resize(width, height);
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            return pixels[Index(x, y)];
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            pixels[Index(x, y)] = color;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            if (colors.Length != pixels.Length) throw new ArgumentException("SetPixels needs " + pixels.Length + " colours");
+            Array.Copy(colors, pixels, pixels.Length);
+        }
+
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            Color[] block = new Color[blockWidth * blockHeight];
+            for (int row = 0; row < blockHeight; row++)
+            {
+                Array.Copy(pixels, (y + row) * width + x, block, row * blockWidth, blockWidth);
+            }
+            return block;
+        }
+
+        public void Apply()
+        {
+        }
+
+        /// <summary>A PNG whose top row is the texture's highest row.</summary>
+        public byte[] EncodeToPNG()
+        {
+            using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb))
+            using (MemoryStream stream = new MemoryStream())
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        Color c = GetPixel(x, y);
+                        bitmap.SetPixel(x, height - 1 - y, System.Drawing.Color.FromArgb(Byte(c.a), Byte(c.r), Byte(c.g), Byte(c.b)));
+                    }
+                }
+                bitmap.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>Replaces the size and pixels with those of an image file's bytes.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            using (Bitmap bitmap = new Bitmap(new MemoryStream(data)))
+            {
+                Resize(bitmap.Width, bitmap.Height);
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        System.Drawing.Color c = bitmap.GetPixel(x, height - 1 - y);
+                        SetPixel(x, y, new Color(c.R / 255f, c.G / 255f, c.B / 255f, c.A / 255f));
+                    }
+                }
+            }
+            return true;
+        }
+
+        private void Resize(int newWidth, int newHeight)
+        {
+            width = newWidth;
+            height = newHeight;
+            pixels = new Color[newWidth * newHeight];
+        }
+
+        // Coordinates outside the texture are clamped to its edge.
+        private int Index(int x, int y)
+        {
+            return Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1);
+        }
+
+        private static int Byte(float value)
+        {
+            return (int)Math.Round(Math.Max(0f, Math.Min(1f, value)) * 255);
+        }
+    }
+
+    public static class Graphics
+    {
+        public static void CopyTexture(Texture src, Texture dst)
+        {
+            ((Texture2D)dst).SetPixels(((Texture2D)src).pixels);
+        }
+    }
+
+    public class Font : Object
+    {
+    }
+
+    public static class Resources
+    {
+        public static T GetBuiltinResource<T>(string path) where T : Object, new()
+        {
+            return new T { name = path };
+        }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name)
+        {
+            return new Shader { name = name };
+        }
+    }
+
+    public class Material : Object
+    {
+        public Shader shader;
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+        }
+    }
+
+    public class LineRenderer : Component
+    {
+        private Vector3[] positions = new Vector3[0];
+        public float startWidth;
+        public float endWidth;
+        public Material material;
+        public Color startColor;
+        public Color endColor;
+
+        public int positionCount
+        {
+            get { return positions.Length; }
+            set { Array.Resize(ref positions, value); }
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            positions[index] = position;
+        }
+
+        public Vector3 GetPosition(int index)
+        {
+            return positions[index];
+        }
+    }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+}
