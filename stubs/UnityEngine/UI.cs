@@ -73,7 +73,7 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Font font;
-        public int fontSize = 14;
+        public int fontSize;
         public TextAnchor alignment;
     }
 
@@ -126,7 +126,7 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : Component
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ScaleWithScreenSize }
 
         public ScaleMode uiScaleMode;
     }

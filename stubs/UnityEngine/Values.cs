@@ -103,7 +103,7 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
     }
 
-    public enum KeyCode { None, Return, KeypadEnter, Escape }
+    public enum KeyCode { Return, KeypadEnter, Escape }
 
     public static class Screen
     {
