@@ -110,9 +110,11 @@ public class CharacterRecognitionSystem : MonoBehaviour
     {
         if (isDrawingSelection)
         {
-            // A click adds one polygon vertex. The early return stops the same frame from also
-            // handling Enter or Escape after the click.
-            if (Input.GetMouseButtonDown(0))
+            // A click adds one polygon vertex, unless it is on the button that starts and finishes
+            // the selection. The early return stops the same frame from also handling Enter or
+            // Escape after the click.
+            if (Input.GetMouseButtonDown(0) &&
+                !RectTransformUtility.RectangleContainsScreenPoint(drawSelectionButton.GetComponent<RectTransform>(), Input.mousePosition, null))
             {
                 Vector2 localPoint;
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(displayImage.rectTransform, Input.mousePosition, null, out localPoint);

@@ -324,6 +324,13 @@ namespace UnityEngine
             localPoint = new Vector2(screenPoint.x - origin.x, screenPoint.y - origin.y);
             return true;
         }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            Rect area = rect.screenRect;
+            return screenPoint.x >= area.x && screenPoint.x < area.x + area.width &&
+                screenPoint.y >= area.y && screenPoint.y < area.y + area.height;
+        }
     }
 
     public enum RenderMode { ScreenSpaceOverlay }
