@@ -450,7 +450,8 @@ public class CharacterRecognitionSystem : MonoBehaviour
         if (sourceTexture == null)
         {
             // The demo image is 512 by 256. The text starts at (50, 100), and each glyph is 30 by
-            // 50, so the 11 characters end at x=380 and y=150, which keeps them inside the image.
+            // 50 with 10 pixels between glyphs, so the 11 characters end at x=480 and y=150, which
+            // keeps them inside the image.
             sourceTexture = new Texture2D(512, 256);
             Color[] colors = new Color[sourceTexture.width * sourceTexture.height];
             for (int i = 0; i < colors.Length; i++)
@@ -476,13 +477,15 @@ public class CharacterRecognitionSystem : MonoBehaviour
         // Simple block-shape text drawing for demo
         int charWidth = 30;
         int charHeight = 50;
+        // Glyphs are kept apart so that each one forms blobs of its own.
+        int spacing = 10;
         
         for (int i = 0; i < text.Length; i++)
         {
             char c = text[i];
             // The position moves forward even for a space, so the space still leaves a gap one
-            // glyph wide.
-            int xPos = x + i * charWidth;
+            // glyph wide beside the spacing.
+            int xPos = x + i * (charWidth + spacing);
             
             if (c == ' ') continue;
             
@@ -1008,8 +1011,12 @@ public class CharacterRecognitionSystem : MonoBehaviour
     {
         recognizedWords.Clear();
         
-        // Sort characters by X position
-        List<RecognizedCharacter> sortedChars = recognizedCharacters.OrderBy(c => c.bounds.x).ToList();
+        // Sort characters into lines from the top, then by X position. A character's line is the
+        // top of the highest character whose vertical range holds the character's middle.
+        Func<RecognizedCharacter, float> lineTop = c => recognizedCharacters
+            .Where(o => o.bounds.y <= c.bounds.y + c.bounds.height / 2 && c.bounds.y + c.bounds.height / 2 <= o.bounds.y + o.bounds.height)
+            .Max(o => o.bounds.y + o.bounds.height);
+        List<RecognizedCharacter> sortedChars = recognizedCharacters.OrderByDescending(lineTop).ThenBy(c => c.bounds.x).ToList();
         
         List<RecognizedCharacter> currentWord = new List<RecognizedCharacter>();
         
@@ -1025,10 +1032,11 @@ public class CharacterRecognitionSystem : MonoBehaviour
                 // The gap is measured from the right edge of the previous character, not from the
                 // widest one so far, and it can be negative when boxes overlap. For example, a
                 // character at x=100 with width 30 and the next one at x=145 leave a gap of 15,
-                // which stays within the default threshold of 20.
+                // which stays within the default threshold of 20. A new line always starts a new
+                // word.
                 float distance = rc.bounds.x - (last.bounds.x + last.bounds.width);
                 
-                if (distance <= proximityThreshold)
+                if (distance <= proximityThreshold && lineTop(rc) == lineTop(last))
                 {
                     currentWord.Add(rc);
                 }

@@ -22,7 +22,7 @@ public class RecognizerTests
         {
             Assert.Equal(2, scene.Saved().characters.Count);
             scene.Click("Load Image");
-            Assert.Equal(new[] { "K", "77" }, scene.Results());
+            Assert.Equal(new[] { "KKKKK", "77777", "KKKKK" }, scene.Results());
         }
     }
 
@@ -43,11 +43,13 @@ public class RecognizerTests
         using (Scene scene = new Scene())
         {
             scene.Click("Load Image");
-            // The glyphs of each group touch, so the letters form one blob and the digits two.
-            Assert.Equal(new[] { "A", "00" }, scene.Results());
-            Assert.Equal(new[] { "Word_A", "Word_00" }, scene.Overlays("Word_").Select(o => o.name));
-            Assert.Equal(new[] { "A (80%)", "0 (76%)", "0 (78%)" }.OrderBy(t => t),
-                scene.Overlays("Character_").Select(o => o.GetComponentInChildren<Text>().text).OrderBy(t => t));
+            // Each letter forms one blob and each digit two, its top and bottom; the bottoms sit
+            // below the other blobs and so make a line of their own.
+            Assert.Equal(new[] { "AAAAA", "00000", "AAAAA" }, scene.Results());
+            Assert.Equal(new[] { "Word_AAAAA", "Word_00000", "Word_AAAAA" }, scene.Overlays("Word_").Select(o => o.name));
+            Assert.Equal(new[] { "A (89%)", "A (93%)", "0 (90%)" },
+                scene.Overlays("Character_").Select(o => o.GetComponentInChildren<Text>().text).Distinct());
+            Assert.Equal(15, scene.Overlays("Character_").Length);
             Assert.Equal(512, ((Texture2D)GameObject.Find("Processed Image").GetComponent<RawImage>().texture).width);
         }
     }
@@ -60,10 +62,29 @@ public class RecognizerTests
             scene.Click("Process");
             Assert.Empty(scene.Overlays("Character_"));
             scene.Click("Load Image");
-            scene.recognizer.similarityThreshold = 0.79f;
+            scene.recognizer.similarityThreshold = 0.91f;
             scene.Click("Process");
-            Assert.Equal(new[] { "A" }, scene.Results());
-            Assert.Single(scene.Overlays("Character_"));
+            Assert.Equal(new[] { "AAAAA" }, scene.Results());
+            Assert.Equal(5, scene.Overlays("Character_").Length);
+        }
+    }
+
+    [Fact]
+    public void EachLineOfTextIsReadByItself()
+    {
+        CharacterDataset bar = new CharacterDataset();
+        bar.characters.Add(new CharacterData { character = "I", width = 10, height = 20, pixelData = Enumerable.Repeat((byte)1, 200).ToArray() });
+        using (Scene scene = new Scene(JsonUtility.ToJson(bar, true)))
+        {
+            Texture2D image = new Texture2D(512, 256);
+            image.SetPixels(Enumerable.Repeat(Color.white, 512 * 256).ToArray());
+            foreach (Vector2Int corner in new[] { new Vector2Int(50, 150), new Vector2Int(70, 150), new Vector2Int(50, 50), new Vector2Int(70, 50), new Vector2Int(90, 50) })
+            {
+                for (int i = 0; i < 200; i++) image.SetPixel(corner.x + i % 10, corner.y + i / 10, Color.black);
+            }
+            scene.recognizer.sourceTexture = image;
+            scene.Click("Load Image");
+            Assert.Equal(new[] { "II", "III" }, scene.Results());
         }
     }
 
@@ -72,7 +93,7 @@ public class RecognizerTests
     {
         using (Scene scene = new Scene())
         {
-            SelectTheLetters(scene);
+            SelectTheFirstLetter(scene);
             // The outline maps the texture points back onto the screen points that were clicked.
             LineRenderer outline = GameObject.Find("Selection Visual").GetComponent<LineRenderer>();
             Assert.Equal(4, outline.positionCount);
@@ -126,7 +147,7 @@ public class RecognizerTests
     {
         using (Scene scene = new Scene())
         {
-            SelectTheLetters(scene);
+            SelectTheFirstLetter(scene);
             scene.Type("Character Input", "W");
             scene.Type("Tags Input", "bold, wide  w");
             scene.Type("Description Input", "wide letter");
@@ -137,14 +158,14 @@ public class RecognizerTests
             Assert.Equal("W", saved.character);
             Assert.Equal(new[] { "bold", "wide", "w" }, saved.tags);
             Assert.Equal("wide letter", saved.description);
-            Assert.Equal(new[] { 150, 33, 150 * 33 }, new[] { saved.width, saved.height, saved.pixelData.Length });
+            Assert.Equal(new[] { 30, 33, 30 * 33 }, new[] { saved.width, saved.height, saved.pixelData.Length });
             Assert.Contains(new Vector2(0, 0), saved.outlinePoints);
             Assert.InRange(saved.averageColor.r, 0.3f, 0.99f);
             Texture2D png = new Texture2D(1, 1);
             png.LoadImage(Convert.FromBase64String(saved.textureBase64));
-            Assert.Equal(new[] { 150, 33 }, new[] { png.width, png.height });
-            // The new template fits the letters exactly and the digits better than the examples do.
-            Assert.Equal(new[] { "W", "WW" }, scene.Results());
+            Assert.Equal(new[] { 30, 33 }, new[] { png.width, png.height });
+            // The new template fits the letters exactly and the digits' tops better than the examples do.
+            Assert.Equal(new[] { "WWWWW", "WWWWW", "AAAAA" }, scene.Results());
         }
     }
 
@@ -153,7 +174,7 @@ public class RecognizerTests
     {
         using (Scene scene = new Scene())
         {
-            SelectTheLetters(scene);
+            SelectTheFirstLetter(scene);
             scene.Click("Confirm Save");
             Assert.Equal("?", scene.Saved().characters.Last().character);
         }
@@ -164,13 +185,13 @@ public class RecognizerTests
     {
         using (Scene scene = new Scene())
         {
-            SelectTheLetters(scene);
+            SelectTheFirstLetter(scene);
             scene.Type("Character Input", "W");
             scene.Click("Cancel Save");
             Assert.Null(GameObject.Find("Save Panel"));
             Assert.Null(GameObject.Find("Selection Visual"));
             Assert.Equal(36, scene.Saved().characters.Count);
-            Assert.Equal(new[] { "A", "00" }, scene.Results());
+            Assert.Equal(new[] { "AAAAA", "00000", "AAAAA" }, scene.Results());
         }
     }
 
@@ -180,24 +201,24 @@ public class RecognizerTests
         using (Scene scene = new Scene())
         {
             scene.Click("Load Image");
-            GameObject letters = scene.Overlays("Word_A").Single(), digits = scene.Overlays("Word_00").Single();
+            GameObject[] words = scene.Overlays("Word_");
             scene.Type("Search Field", "a");
-            Assert.Equal(new[] { true, false }, new[] { letters.activeSelf, digits.activeSelf });
+            Assert.Equal(new[] { true, false, true }, words.Select(o => o.activeSelf));
             scene.Type("Search Field", "00");
-            Assert.Equal(new[] { false, true }, new[] { letters.activeSelf, digits.activeSelf });
+            Assert.Equal(new[] { false, true, false }, words.Select(o => o.activeSelf));
             scene.Type("Search Field", "");
-            Assert.Equal(new[] { true, true }, new[] { letters.activeSelf, digits.activeSelf });
+            Assert.Equal(new[] { true, true, true }, words.Select(o => o.activeSelf));
         }
     }
 
-    // The letters' blob covers texture pixels x 50 to 199 and y 117 to 149.
-    private static void SelectTheLetters(Scene scene)
+    // The first letter's blob covers texture pixels x 50 to 79 and y 117 to 149.
+    private static void SelectTheFirstLetter(Scene scene)
     {
         scene.Click("Load Image");
         scene.Click("Draw Selection");
         scene.ClickImage(50.3f, 117.3f);
-        scene.ClickImage(200.6f, 117.3f);
-        scene.ClickImage(200.6f, 150.6f);
+        scene.ClickImage(80.6f, 117.3f);
+        scene.ClickImage(80.6f, 150.6f);
         scene.Press(KeyCode.Return);
     }
 }
