@@ -466,6 +466,10 @@ public class CharacterRecognitionSystem : MonoBehaviour
         }
         
         // Create a working copy
+        if (workingTexture != null)
+        {
+            Destroy(workingTexture);
+        }
         workingTexture = new Texture2D(sourceTexture.width, sourceTexture.height);
         Graphics.CopyTexture(sourceTexture, workingTexture);
         displayImage.texture = workingTexture;
@@ -531,6 +535,10 @@ public class CharacterRecognitionSystem : MonoBehaviour
         if (workingTexture == null) return;
         
         // Convert to binary (1-bit)
+        if (binaryTexture != null)
+        {
+            Destroy(binaryTexture);
+        }
         binaryTexture = ConvertToBinary(workingTexture, binaryThreshold);
         processedImage.texture = binaryTexture;
         
@@ -595,6 +603,10 @@ public class CharacterRecognitionSystem : MonoBehaviour
                 
                 recognizedCharacters.Add(rc);
                 CreateCharacterUI(rc);
+            }
+            else
+            {
+                Destroy(blobTexture);
             }
         }
         
@@ -753,6 +765,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
             }
         }
         
+        Destroy(resizedBlob);
         return (float)matchingPixels / totalPixels;
     }
     
@@ -916,6 +929,8 @@ public class CharacterRecognitionSystem : MonoBehaviour
             pixelData = pixelData,
             outlinePoints = ExtractOutline(binarySelected)
         };
+        Destroy(selectedArea);
+        Destroy(binarySelected);
         
         dataset.characters.Add(newCharacter);
         SaveDataset();
@@ -1141,14 +1156,15 @@ public class CharacterRecognitionSystem : MonoBehaviour
     
     private void ClearRecognizedCharacters()
     {
-        // The overlays are destroyed before the lists are cleared. Once the lists are cleared
-        // there is nothing left that refers to these objects.
+        // The overlays and blob textures are destroyed before the lists are cleared. Once the
+        // lists are cleared there is nothing left that refers to these objects.
         foreach (RecognizedCharacter rc in recognizedCharacters)
         {
             if (rc.uiElement != null)
             {
                 Destroy(rc.uiElement);
             }
+            Destroy(rc.texture);
         }
         
         foreach (RecognizedWord word in recognizedWords)

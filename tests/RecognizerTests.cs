@@ -66,6 +66,11 @@ public class RecognizerTests
             scene.Click("Process");
             Assert.Equal(new[] { "AAAAA" }, scene.Results());
             Assert.Equal(5, scene.Overlays("Character_").Length);
+            // Textures of the run before, and of blobs below the threshold, are destroyed.
+            int textures = Resources.FindObjectsOfTypeAll<Texture2D>().Length;
+            scene.Click("Load Image");
+            scene.Click("Process");
+            Assert.Equal(textures, Resources.FindObjectsOfTypeAll<Texture2D>().Length);
         }
     }
 

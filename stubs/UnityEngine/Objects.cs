@@ -14,6 +14,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
+            Texture2D texture = obj as Texture2D;
+            if (texture != null) Texture2D.live.Remove(texture);
             GameObject gameObject = obj as GameObject;
             if (gameObject == null) return;
             // The object leaves the tree at once, so a walk over its parent's children, which

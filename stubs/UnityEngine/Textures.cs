@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: textures as real pixel stores, and the rendering types, which
 // only hold what is set on them since nothing is drawn.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Drawing.Imaging;
 using System.IO;
 
@@ -13,14 +15,19 @@ namespace UnityEngine
         public int height { get; protected set; }
     }
 
-    /// <summary>RGBA pixels, row by row from the bottom row (y = 0) up.</summary>
+    /// <summary>
+    /// RGBA pixels, row by row from the bottom row (y = 0) up. A texture stays loaded until it is
+    /// destroyed, as the engine's native textures do.
+    /// </summary>
     public class Texture2D : Texture
     {
+        internal static readonly List<Texture2D> live = new List<Texture2D>();
         internal Color[] pixels;
 
         public Texture2D(int width, int height)
         {
             Resize(width, height);
+            live.Add(this);
         }
 
         public Color GetPixel(int x, int y)
@@ -126,6 +133,12 @@ namespace UnityEngine
         public static T GetBuiltinResource<T>(string path) where T : Object, new()
         {
             return new T { name = path };
+        }
+
+        // Only textures are listed.
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return Texture2D.live.OfType<T>().ToArray();
         }
     }
 
