@@ -97,10 +97,10 @@ public class CharacterRecognitionSystem : MonoBehaviour
     {
         if (sourceTexture != null)
         {
-            // The working copy is created with the same size as the source so that
-            // Graphics.CopyTexture can copy it.
+            // The working copy is created with the same size as the source, and CopyPixels fills
+            // it with pixels that the CPU can read.
             workingTexture = new Texture2D(sourceTexture.width, sourceTexture.height);
-            Graphics.CopyTexture(sourceTexture, workingTexture);
+            CopyPixels(sourceTexture, workingTexture);
             displayImage.texture = workingTexture;
             ProcessImage();
         }
@@ -471,9 +471,25 @@ public class CharacterRecognitionSystem : MonoBehaviour
             Destroy(workingTexture);
         }
         workingTexture = new Texture2D(sourceTexture.width, sourceTexture.height);
-        Graphics.CopyTexture(sourceTexture, workingTexture);
+        CopyPixels(sourceTexture, workingTexture);
         displayImage.texture = workingTexture;
         ProcessImage();
+    }
+    
+    /// <summary>
+    /// The source is drawn into a render texture and read back, so the copy holds CPU pixels even
+    /// when the source is compressed or not readable.
+    /// </summary>
+    private void CopyPixels(Texture2D source, Texture2D destination)
+    {
+        RenderTexture renderTexture = RenderTexture.GetTemporary(source.width, source.height);
+        Graphics.Blit(source, renderTexture);
+        RenderTexture previous = RenderTexture.active;
+        RenderTexture.active = renderTexture;
+        destination.ReadPixels(new Rect(0, 0, source.width, source.height), 0, 0);
+        destination.Apply();
+        RenderTexture.active = previous;
+        RenderTexture.ReleaseTemporary(renderTexture);
     }
     
     private void DrawTextOnTexture(Texture2D tex, string text, int x, int y, Color color)

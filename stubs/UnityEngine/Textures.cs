@@ -60,6 +60,19 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>Copies a block of the active render texture to (destX, destY).</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            RenderTexture from = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+            {
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    SetPixel(destX + x, destY + y, from.pixels[((int)source.y + y) * from.width + (int)source.x + x]);
+                }
+            }
+        }
+
         /// <summary>A PNG whose top row is the texture's highest row.</summary>
         public byte[] EncodeToPNG()
         {
@@ -116,11 +129,28 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Pixels that a draw goes to, held here as a texture's are.</summary>
+    public class RenderTexture : Texture
+    {
+        public static RenderTexture active;
+        internal Color[] pixels;
+
+        public static RenderTexture GetTemporary(int width, int height)
+        {
+            return new RenderTexture { width = width, height = height, pixels = new Color[width * height] };
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+        }
+    }
+
     public static class Graphics
     {
-        public static void CopyTexture(Texture src, Texture dst)
+        // Only a texture of the render texture's own size is drawn, pixel for pixel.
+        public static void Blit(Texture source, RenderTexture dest)
         {
-            ((Texture2D)dst).SetPixels(((Texture2D)src).pixels);
+            Array.Copy(((Texture2D)source).pixels, dest.pixels, dest.pixels.Length);
         }
     }
 
