@@ -891,7 +891,9 @@ public class CharacterRecognitionSystem : MonoBehaviour
         int width = Mathf.FloorToInt(currentSelectionRect.width);
         int height = Mathf.FloorToInt(currentSelectionRect.height);
         
-        // Ensure we're within bounds
+        // Ensure we're within bounds. A part left of or below the image is cut off, not shifted in.
+        width += Mathf.Min(x, 0);
+        height += Mathf.Min(y, 0);
         x = Mathf.Clamp(x, 0, workingTexture.width - 1);
         y = Mathf.Clamp(y, 0, workingTexture.height - 1);
         width = Mathf.Clamp(width, 1, workingTexture.width - x);

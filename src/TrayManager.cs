@@ -44,6 +44,13 @@ public class TrayManager : MonoBehaviour
         trayIcon.Visible = false;
     }
 
+    // Disposing the icon removes it and its hidden window, also when the component is destroyed
+    // without the application quitting.
+    void OnDestroy()
+    {
+        trayIcon.Dispose();
+    }
+
     public void MinimizeToTray()
     {
         // The handle is saved so the window can be found again later, because a hidden window can

@@ -18,6 +18,7 @@ namespace UnityEngine
             if (texture != null) Texture2D.live.Remove(texture);
             GameObject gameObject = obj as GameObject;
             if (gameObject == null) return;
+            foreach (MonoBehaviour behaviour in gameObject.GetComponentsInTree<MonoBehaviour>(true)) behaviour.Send("OnDestroy");
             // The object leaves the tree at once, so a walk over its parent's children, which
             // runs over a copy, is not broken by it.
             gameObject.transform.SetParent(null);
