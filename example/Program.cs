@@ -66,11 +66,7 @@ public static class Program
         {
             case "click":
                 Button button = Find<Button>(name);
-                if (button == null) break;
-                // A click puts the left button down over the button, as a pointer does.
-                Rect area = button.GetComponent<RectTransform>().screenRect;
-                Player.MouseDown(new Vector3(area.x + area.width / 2, area.y + area.height / 2, 0));
-                button.onClick.Invoke();
+                if (button != null) Player.Click(button);
                 break;
             case "type":
                 InputField field = Find<InputField>(name);

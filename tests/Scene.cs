@@ -32,10 +32,7 @@ public sealed class Scene : IDisposable
 
     public void Click(string buttonName)
     {
-        // The left button goes down over the button in the frame of its click.
-        Rect area = GameObject.Find(buttonName).GetComponent<RectTransform>().screenRect;
-        Player.MouseDown(new Vector3(area.x + area.width / 2, area.y + area.height / 2, 0));
-        GameObject.Find(buttonName).GetComponent<Button>().onClick.Invoke();
+        Player.Click(GameObject.Find(buttonName).GetComponent<Button>());
         Player.Frame();
     }
 

@@ -214,6 +214,14 @@ namespace UnityEngine
             Input.mousePosition = screenPoint;
         }
 
+        /// <summary>A click puts the left button down over the button, as a pointer does.</summary>
+        public static void Click(UI.Button button)
+        {
+            Rect area = ((RectTransform)button.transform).screenRect;
+            MouseDown(new Vector3(area.x + area.width / 2, area.y + area.height / 2, 0));
+            button.onClick.Invoke();
+        }
+
         public static void KeyDown(KeyCode key)
         {
             Input.keysDown.Add(key);

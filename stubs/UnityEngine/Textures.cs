@@ -3,9 +3,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
