@@ -233,7 +233,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
         searchRect.anchoredPosition = new Vector2(0, currentY);
         searchField = searchFieldObj.AddComponent<InputField>();
         searchField.targetGraphic = searchFieldObj.AddComponent<Image>();
-        ((Image)searchField.targetGraphic).color = new Color(0.9f, 0.9f, 0.9f);
+        searchField.targetGraphic.color = new Color(0.9f, 0.9f, 0.9f);
         
         // Add text components
         GameObject textObj = new GameObject("Text");
@@ -363,7 +363,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
         RectTransform rect = imageObj.AddComponent<RectTransform>();
         rect.anchoredPosition = position;
         rect.sizeDelta = size;
-        RawImage img = imageObj.AddComponent<RawImage>();
+        imageObj.AddComponent<RawImage>();
         return imageObj;
     }
     
@@ -920,7 +920,6 @@ public class CharacterRecognitionSystem : MonoBehaviour
         }
         
         // Calculate average color
-        Color averageColor = Color.black;
         float totalR = 0f;
         float totalG = 0f;
         float totalB = 0f;
@@ -933,7 +932,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
         // pixelCount is never zero, because width and height were both clamped to at least 1
         // above.
         int pixelCount = pixels.Length;
-        averageColor = new Color(totalR / pixelCount, totalG / pixelCount, totalB / pixelCount);
+        Color averageColor = new Color(totalR / pixelCount, totalG / pixelCount, totalB / pixelCount);
         
         CharacterData newCharacter = new CharacterData
         {

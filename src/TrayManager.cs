@@ -55,9 +55,8 @@ public class TrayManager : MonoBehaviour
     {
         // The handle is saved so the window can be found again later, because a hidden window can
         // no longer be returned as the active one.
-        IntPtr hWnd = GetActiveWindow();
-        hiddenWindow = hWnd;
-        ShowWindow(hWnd, SW_HIDE);
+        hiddenWindow = GetActiveWindow();
+        ShowWindow(hiddenWindow, SW_HIDE);
     }
 
     public void ShowWindow()
