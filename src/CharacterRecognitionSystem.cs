@@ -13,7 +13,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
     private RawImage displayImage;
     private RawImage processedImage;
     private InputField searchField;
-    private GameObject resultsPanel;
+    private GameObject resultsContent;
     private ScrollRect resultsScrollRect;
     private GameObject savePanel;
     private InputField characterInputField;
@@ -173,17 +173,17 @@ public class CharacterRecognitionSystem : MonoBehaviour
         GameObject mainPanel = CreatePanel("Main Panel", mainCanvas.transform, new Vector2(0, 0), new Vector2(Screen.width, Screen.height));
         
         // Create image displays
-        GameObject sourcePanel = CreatePanel("Display Panel", mainPanel.transform, new Vector2(0, 0), new Vector2(Screen.width * 0.7f, Screen.height * 0.7f));
-        sourcePanel.GetComponent<RectTransform>().anchorMin = new Vector2(0, 0.3f);
-        sourcePanel.GetComponent<RectTransform>().anchorMax = new Vector2(0.7f, 1);
-        sourcePanel.GetComponent<RectTransform>().offsetMin = Vector2.zero;
-        sourcePanel.GetComponent<RectTransform>().offsetMax = Vector2.zero;
+        GameObject displayPanel = CreatePanel("Display Panel", mainPanel.transform, new Vector2(0, 0), new Vector2(Screen.width * 0.7f, Screen.height * 0.7f));
+        displayPanel.GetComponent<RectTransform>().anchorMin = new Vector2(0, 0.3f);
+        displayPanel.GetComponent<RectTransform>().anchorMax = new Vector2(0.7f, 1);
+        displayPanel.GetComponent<RectTransform>().offsetMin = Vector2.zero;
+        displayPanel.GetComponent<RectTransform>().offsetMax = Vector2.zero;
         
-        GameObject sourceImageObj = CreateImage("Source Image", sourcePanel.transform, new Vector2(-Screen.width * 0.175f, 0), new Vector2(Screen.width * 0.3f, Screen.height * 0.6f));
+        GameObject sourceImageObj = CreateImage("Source Image", displayPanel.transform, new Vector2(-Screen.width * 0.175f, 0), new Vector2(Screen.width * 0.3f, Screen.height * 0.6f));
         displayImage = sourceImageObj.GetComponent<RawImage>();
         displayImage.color = Color.white;
         
-        GameObject processedImageObj = CreateImage("Processed Image", sourcePanel.transform, new Vector2(Screen.width * 0.175f, 0), new Vector2(Screen.width * 0.3f, Screen.height * 0.6f));
+        GameObject processedImageObj = CreateImage("Processed Image", displayPanel.transform, new Vector2(Screen.width * 0.175f, 0), new Vector2(Screen.width * 0.3f, Screen.height * 0.6f));
         processedImage = processedImageObj.GetComponent<RawImage>();
         processedImage.color = Color.white;
         
@@ -294,7 +294,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
         resultsScrollRect.horizontal = false;
         resultsScrollRect.vertical = true;
         
-        resultsPanel = contentObj;
+        resultsContent = contentObj;
         
         // Save panel (initially hidden)
         savePanel = CreatePanel("Save Panel", mainCanvas.transform, new Vector2(0, 0), new Vector2(400, 300));
@@ -1136,7 +1136,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
     private void UpdateResultsDisplay()
     {
         // Clear previous results
-        foreach (Transform child in resultsPanel.transform)
+        foreach (Transform child in resultsContent.transform)
         {
             Destroy(child.gameObject);
         }
@@ -1148,7 +1148,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
         foreach (RecognizedWord word in recognizedWords)
         {
             GameObject itemObj = new GameObject("Result_" + word.word);
-            itemObj.transform.SetParent(resultsPanel.transform);
+            itemObj.transform.SetParent(resultsContent.transform);
             
             Text itemText = itemObj.AddComponent<Text>();
             itemText.text = word.word;
@@ -1168,7 +1168,7 @@ public class CharacterRecognitionSystem : MonoBehaviour
         }
         
         // Update the scroll rect content size
-        resultsPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(0, -yPos);
+        resultsContent.GetComponent<RectTransform>().sizeDelta = new Vector2(0, -yPos);
     }
     
     private void ClearRecognizedCharacters()
